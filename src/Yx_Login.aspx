@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="VipUser_Yx_Login" %>
