@@ -208,7 +208,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
 
             if (Convert.ToInt32(row["yx_orderstart"]) == 1)
             {
-                CZTS += "<tr><td><a href=Pay_state_info.aspx?YX_ID=" + pro_id + "&action=close>关闭交易</a></td></tr>";
+                CZTS += "<tr><td><a href=Pay_state_info.aspx?YX_ID=" + pro_id + "&YX_proID=" + id + "&action=close>关闭交易</a></td></tr>";
             }
         }
         else
@@ -237,7 +237,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
     }
     public string jyfs()
     {
-        int jyfsnum = Exsql.YX_Execint("select yx_jyfs from yx_product where yx_id=" + pro_id + "");
+        int jyfsnum = Exsql.YX_Execint("select yx_jyfs from yx_product where yx_id=" + id + "");
         string jyfs_str = "";
         if (jyfsnum == 1) { jyfs_str += "款到发货"; }
         else if (jyfsnum == 2) { jyfs_str += "货到付款"; }
