@@ -7,6 +7,7 @@ cd "$(dirname "$0")"
 dotnet build src -nologo -v q
 run=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; wait; rm -rf "$run"' EXIT
+trap 'exit 130' INT TERM
 python3 stubs/sqlserver.py 14330 db/schema.sql db/sample.sql &
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" &
 cat > "$run/nginx.conf" <<CONF

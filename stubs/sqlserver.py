@@ -29,7 +29,7 @@ def us(text):  # 1-byte char count + UTF-16LE
 
 
 def done(token, status, count=0):
-    return struct.pack("<BHHQ", token, status, 0xC1, count)
+    return struct.pack("<BHHQ", token, status, 0, count)
 
 
 def error(message):
@@ -107,7 +107,7 @@ def answer(result, procedure=False):
     tokens, status, count = result
     if not procedure:
         return tokens + done(0xFD, status, count)
-    return tokens + done(0xFF, status | 0x01, count) + b"\x79\x00\x00\x00\x00" + done(0xFE, status, count)
+    return tokens + done(0xFF, status | 0x01, count) + b"\x79\x00\x00\x00\x00" + done(0xFE, status)
 
 
 def prelogin():
