@@ -67,8 +67,9 @@ namespace DrabeTra
             cmd.CommandType = CommandType.StoredProcedure;
             foreach (YX_ProceducreParameter p in parameters)
             {
-                cmd.Parameters.Add(p.L_strPName, p.L_dbtPType, p.L_iPSize).Value = p.L_obPValue;
-                cmd.Parameters[p.L_strPName].Direction = p.L_pdDirection;
+                SqlParameter parameter = cmd.Parameters.Add(p.L_strPName, p.L_dbtPType, p.L_iPSize);
+                parameter.Value = p.L_obPValue;
+                parameter.Direction = p.L_pdDirection;
             }
             DataSet ds = new DataSet();
             new SqlDataAdapter(cmd).Fill(ds);
