@@ -53,7 +53,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
             action = Request["action"].ToString();
             if(action=="close")
             {
-                Exsql.YX_ExecSql("update yx_orderForm set yx_orderstart=6 where yx_id="+pro_id+"");
+                Exsql.YX_ExecSql("update yx_orderForm set yx_orderstart=6 where yx_id="+pro_id+" and (yx_userid="+userid+" or yx_reuserid="+userid+")");
             }
         }
         string jyfsValue = jyfs();
@@ -130,10 +130,10 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
               sb.Append("<TR id=trRecvAddr style=DISPLAY: block>" 
                 + "<TD align=right class=tdhead>收货信息：</TD>"
                                             + "<TD class=tdhead><SPAN class=fontOrange \r\n            style=FONT-SIZE: 12px>" 
-                                              + "【提醒：收货信息为买家自己填写】<BR></SPAN>" + row["yx_rgoodsuser"] + "&nbsp;&nbsp;" 
-                                                         + row["yx_rgoodsaddr"] + "(" + row["yx_rgoodscode"] + ")<BR>"
-                                                        + row["yx_userpromoble"] + "&nbsp;&nbsp;"
-                                                         + row["yx_userpromoble"] + "&nbsp;&nbsp;</TD></TR>" );
+                                              + "【提醒：收货信息为买家自己填写】<BR></SPAN>" + HttpUtility.HtmlEncode(row["yx_rgoodsuser"]) + "&nbsp;&nbsp;" 
+                                                         + HttpUtility.HtmlEncode(row["yx_rgoodsaddr"]) + "(" + HttpUtility.HtmlEncode(row["yx_rgoodscode"]) + ")<BR>"
+                                                        + HttpUtility.HtmlEncode(row["yx_userpromoble"]) + "&nbsp;&nbsp;"
+                                                         + HttpUtility.HtmlEncode(row["yx_userpromoble"]) + "&nbsp;&nbsp;</TD></TR>" );
                     sb.Append(" </TBODY></TABLE>");
           if (usertype == 0)
             {
@@ -332,9 +332,10 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
             userinfo += "(" + dr["yx_userqq"].ToString() + ")";
             if (dr["yx_userqq"].ToString() != null && dr["yx_userqq"].ToString() != "")
             {
-                userinfo += YXC.dis_userQQ(Convert.ToInt32(dr["yx_userqq"]));
+                userinfo += YXC.dis_userQQ(Convert.ToInt64(dr["yx_userqq"]));
             }
         }
+        dr.Close();
         return userinfo;
     }
 }

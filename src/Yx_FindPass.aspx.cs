@@ -41,7 +41,7 @@ public partial class VipUser_Yx_FindPass : System.Web.UI.Page
     protected void Button1_Click(object sender, EventArgs e)
     {
 
-        if (ClearInputString(Request["question"], Request["question"].Length) == null)
+        if (ClearInputString(Request["question"], (Request["question"] ?? "").Length) == "")
         {
             Response.Write("<script>alert('请输入找回密码的提示问题！');history.back(-1);</script>");
             Response.End();
@@ -115,11 +115,13 @@ public partial class VipUser_Yx_FindPass : System.Web.UI.Page
         catch (Exception ce)
         {
             Response.Write("查询用户信息时出错！<br>" + ce.Message);
+            Response.End();
         }
 
         if (objSqlDataReader.Read())
         {
             Session["tempuser"] = objSqlDataReader["YX_User"].ToString();
+            objSqlDataReader.Close();
             Response.Redirect("FindPass2.aspx");
         }
         else

@@ -119,11 +119,18 @@ public partial class VipUser_Yx_VipOder : System.Web.UI.Page
         string sqltxt = "select YX_HankOk from YX_Onlinepayment";
         SqlDataReader objsqlre = Exsql.Re_dr(sqltxt);
         int Hank_ok = 0;
-        if (objsqlre.Read())
+        try
         {
-            Hank_ok = Convert.ToInt16(objsqlre[0]);
+            if (objsqlre.Read())
+            {
+                Hank_ok = Convert.ToInt16(objsqlre[0]);
+            }
         }
-        objsqlre.Close();
+        finally
+        {
+            objsqlre.Close();
+            Exsql.Close();
+        }
         if (Hank_ok == 1)
         {
             if (num == 1)

@@ -64,7 +64,8 @@ public class SiteTests
     {
         LogIn("李四", "654321");
         string page = Get("Pay_state_info.aspx?YX_ID=2&YX_proID=1&usertype=1");
-        Assert.Contains("买家信息：</TD><TD lass=tdhead class=tdhead>张三(12345678)<a href='tencent://message/?uin=12345678", page);
+        Assert.Contains("买家信息：</TD><TD lass=tdhead class=tdhead>张三(2345678901)<a href='tencent://message/?uin=2345678901", page);
+        Assert.Contains("【提醒：收货信息为买家自己填写】<BR></SPAN>张三&lt;前台代收&gt;&nbsp;", page);
         Assert.Contains("target=_blank>等待买家付款</a>", page);
         Assert.DoesNotContain("现在去支付", page);
     }
@@ -73,6 +74,8 @@ public class SiteTests
     public void CloseTrade_ClosesTheOrderAndKeepsItsTradeType()
     {
         LogIn("张三", "123456");
+        Assert.Contains("交易状态：等待买家付款", Get("Pay_state_info.aspx?YX_ID=8&YX_proID=2&action=close"));
+        LogIn("李四", "654321");
         string page = Get("Pay_state_info.aspx?YX_ID=8&YX_proID=2");
         page = Get(Regex.Match(page, @"href=(\S+action=close)>关闭交易").Groups[1].Value);
         Assert.Contains("交易状态：交易已关闭", page);

@@ -53,7 +53,7 @@ namespace DrabeTra
             return s.Replace("{$Hope_SiteUrl$}", ConfigurationManager.AppSettings["SiteUrl"]);
         }
 
-        public string dis_userQQ(int qq)
+        public string dis_userQQ(long qq)
         {
             return "<a href='tencent://message/?uin=" + qq + "&Menu=yes' target=_blank>QQ交谈</a>";
         }
