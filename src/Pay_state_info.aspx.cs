@@ -20,15 +20,15 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
 {
     DrabeTra.YX_sql Exsql = new DrabeTra.YX_sql();
     public int userid = 0;
-    private int pro_id = Convert.ToInt32(HttpContext.Current.Request["YX_ID"]);
-	private int id = Convert.ToInt32(HttpContext.Current.Request["YX_proID"]);
+    private int order_id = Convert.ToInt32(HttpContext.Current.Request["YX_ID"]);
+	private int product_id = Convert.ToInt32(HttpContext.Current.Request["YX_proID"]);
     public int usertype = 0;
     protected void Page_Load(object sender, EventArgs e)
     {
-        SqlDataAdapter da1 = new SqlDataAdapter("select yx_orderstart from yx_orderForm where yx_id="+pro_id+"",Exsql.con);
+        SqlDataAdapter da1 = new SqlDataAdapter("select yx_orderstart from yx_orderForm where yx_id="+order_id+"",Exsql.con);
         DataSet ds1 = new DataSet();
         da1.Fill(ds1);
-        if (ds1.Tables[0].Rows.Count > 0 && ds1.Tables[0].Rows[0]["yx_orderstart"].ToString()=="0"){Exsql.Executesql("update yx_orderForm set yx_orderstart=1 where yx_id="+pro_id+"");}
+        if (ds1.Tables[0].Rows.Count > 0 && ds1.Tables[0].Rows[0]["yx_orderstart"].ToString()=="0"){Exsql.Executesql("update yx_orderForm set yx_orderstart=1 where yx_id="+order_id+"");}
         if (Request.Cookies[ProductCMS.GetCookieName()] == null)
         {
             DrabeTra.DrabeTra_fc.Show_Msg("请先登录", "../index.html");
@@ -53,12 +53,12 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
             action = Request["action"].ToString();
             if(action=="close")
             {
-                Exsql.YX_ExecSql("update yx_orderForm set yx_orderstart=6 where yx_id="+pro_id+" and (yx_userid="+userid+" or yx_reuserid="+userid+")");
+                Exsql.YX_ExecSql("update yx_orderForm set yx_orderstart=6 where yx_id="+order_id+" and (yx_userid="+userid+" or yx_reuserid="+userid+")");
             }
         }
         string jyfsValue = jyfs();
         string YX_zt = "";
-        string sqltxt = "select * from YX_OrderForm where yx_id=" + pro_id + "";
+        string sqltxt = "select * from YX_OrderForm where yx_id=" + order_id + "";
 
 
         YX_sql.YX_ProceducreParameter[] parmnb = new YX_sql.YX_ProceducreParameter[1];
@@ -208,7 +208,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
 
             if (Convert.ToInt32(row["yx_orderstart"]) == 1)
             {
-                CZTS += "<tr><td><a href=Pay_state_info.aspx?YX_ID=" + pro_id + "&YX_proID=" + id + "&action=close>关闭交易</a></td></tr>";
+                CZTS += "<tr><td><a href=Pay_state_info.aspx?YX_ID=" + order_id + "&YX_proID=" + product_id + "&action=close>关闭交易</a></td></tr>";
             }
         }
         else
@@ -237,7 +237,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
     }
     public string jyfs()
     {
-        int jyfsnum = Exsql.YX_Execint("select yx_jyfs from yx_product where yx_id=" + id + "");
+        int jyfsnum = Exsql.YX_Execint("select yx_jyfs from yx_product where yx_id=" + product_id + "");
         string jyfs_str = "";
         if (jyfsnum == 1) { jyfs_str += "款到发货"; }
         else if (jyfsnum == 2) { jyfs_str += "货到付款"; }
@@ -262,7 +262,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
             if (start == 1)
             {
 
-                str += "<tr><td bgcolor=#FFFFFF><div class='font14 b' style='BACKGROUND: url(../images/pay_btn_show.gif) no-repeat center 50%; COLOR: #fff; PADDING-TOP: 20px; HEIGHT: 25px; TEXT-ALIGN: center'><a href=../Alipay/StandardPay.aspx?yx_id=" + pro_id + "&YX_proID=" + id + " target=_blank>现在去支付</a></div></td></tr>";
+                str += "<tr><td bgcolor=#FFFFFF><div class='font14 b' style='BACKGROUND: url(../images/pay_btn_show.gif) no-repeat center 50%; COLOR: #fff; PADDING-TOP: 20px; HEIGHT: 25px; TEXT-ALIGN: center'><a href=../Alipay/StandardPay.aspx?yx_id=" + order_id + "&YX_proID=" + product_id + " target=_blank>现在去支付</a></div></td></tr>";
             }
             else if (start == 2)
             {
