@@ -164,21 +164,21 @@ public partial class VipUser_Yx_VipOder : System.Web.UI.Page
             {
                 switch (inputstring[icount])
                 {
-                    case (char)34:
+                    case '"':
                         retStr.Append("");
                         continue;
-                    case (char)32:
+                    case ' ':
                         retStr.Append("");
                         continue;
-                    case (char)62:
+                    case '>':
                         retStr.Append("");
                         continue;
-                    case (char)60:
+                    case '<':
                         retStr.Append("");
                         continue;
-                    case (char)33:
+                    case '!':
                         break;
-                    case (char)61:
+                    case '=':
                         break;
                 }
                 retStr.Append(inputstring[icount]);
