@@ -50,7 +50,7 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
         string action="";
         if(Request["action"]!=null&&Request["action"]!="")
         {
-            action = Request["action"].ToString();
+            action = Request["action"];
             if(action=="close")
             {
                 Exsql.YX_ExecSql("update yx_orderForm set yx_orderstart=6 where yx_id="+order_id+" and (yx_userid="+userid+" or yx_reuserid="+userid+")");
@@ -229,8 +229,8 @@ public partial class Vipuser_Pay_state_info : System.Web.UI.Page
         s = YXC.ReplaceHtmlTag(s);
         s = YXC.GetStaticTag(s);
         s = s.Replace("{$YX_OrderInfo$}", sb.ToString());
-        s = s.Replace("{$YX_czts$}", CZTS.ToString());
-        s = s.Replace("{$Hope_Jyzt$}", YX_zt.ToString());
+        s = s.Replace("{$YX_czts$}", CZTS);
+        s = s.Replace("{$Hope_Jyzt$}", YX_zt);
         sbnew.Append(s);
         sbnew.Replace("{$Hope_Skin$}", YXC.SitSkinName());
         Response.Write(sbnew.ToString());

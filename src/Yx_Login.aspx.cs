@@ -14,8 +14,8 @@ public partial class VipUser_Yx_Login : System.Web.UI.Page
         SqlCommand cmd = new SqlCommand(sqltxt, Exsql.con);
         cmd.Parameters.Add(new SqlParameter("@YX_User", SqlDbType.VarChar, 50));
         cmd.Parameters.Add(new SqlParameter("@YX_UserPwd", SqlDbType.VarChar, 50));
-        cmd.Parameters[0].Value = Convert.ToString(Request["vipuser"]);//用户名
-        cmd.Parameters[1].Value = Convert.ToString(Request["password"]);//密码
+        cmd.Parameters[0].Value = Request["vipuser"];//用户名
+        cmd.Parameters[1].Value = Request["password"];//密码
         SqlDataReader objSqlDataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
         if (objSqlDataReader.Read())
         {
