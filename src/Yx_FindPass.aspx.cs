@@ -30,10 +30,8 @@ public partial class VipUser_Yx_FindPass : System.Web.UI.Page
             s = YXC.GetUserTag(s);
             s = YXC.ReplaceHtmlTag(s);
             s = YXC.GetStaticTag(s);
-            s = YXC.GetStaticTag(s);
             sb.Append(s);
             sb.Replace("{$Hope_Skin$}", YXC.SitSkinName());
-            s = YXC.ReplaceHtmlTag(s);
             Response.Write(sb.ToString());
             
     }

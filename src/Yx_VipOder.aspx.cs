@@ -26,7 +26,6 @@ public partial class VipUser_Yx_VipOder : System.Web.UI.Page
             s = YXC.GetUserTag(s);
             s = YXC.ReplaceHtmlTag(s);
             s = YXC.GetStaticTag(s);
-            s = YXC.GetStaticTag(s);
             sb.Append(s);
             sb.Replace("{$Hope_UserOrder$}", this.OderBind(Session["username"].ToString()));
             sb.Replace("{$Hope_Skin$}", YXC.SitSkinName());
